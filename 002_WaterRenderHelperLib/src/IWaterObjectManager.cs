@@ -6,13 +6,9 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using SynapseGaming.LightingSystem.Core;
-using SynapseGaming.LightingSystem.Core.Logging;
 using SynapseGaming.LightingSystem.Rendering;
 using SynapseGaming.LightingSystem.Editor;
-using SynapseGaming.LightingSystem.Shadows;
 using SynapseGaming.LightingSystem.Effects;
-using SynapseGaming.LightingSystem.Effects.Passes;
-using SynapseGaming.LightingSystem.Lights;
 
 namespace WaterRenderHelperLib
 {

@@ -299,7 +299,7 @@ namespace WaterRenderHelperLib
                 {
                     throw new Exception("Unable to load Water effect");
                 }
-                WaterEffect.DoubleSided = true;
+                ((DeferredSasEffect)WaterEffect).DoubleSided = true;
                 SceneInterface.ActiveSceneInterface.ResourceManager.AssignOwnership(WaterEffect);
             }
             _bumpTexFrame = 0;

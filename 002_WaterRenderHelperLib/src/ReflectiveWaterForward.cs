@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework.Content;
 using System.Runtime.Serialization;
 using System.ComponentModel;
-using SynapseGaming.LightingSystem.Game;
 using SynapseGaming.LightingSystem.Rendering;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Editor;
