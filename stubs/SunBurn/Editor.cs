@@ -22,9 +22,8 @@ namespace SynapseGaming.LightingSystem.Editor
     [AttributeUsage(AttributeTargets.Property)]
     public class EditorPropertyAttribute : Attribute
     {
-        public EditorPropertyAttribute(bool visible) { Visible = visible; }
+        public EditorPropertyAttribute(bool visible) { }
 
-        public bool Visible { get; private set; }
         public int MajorGrouping { get; set; }
         public int MinorGrouping { get; set; }
         public string Description { get; set; }

@@ -32,7 +32,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public struct Viewport
     {
-        public Viewport(int width, int height) : this() { Width = width; Height = height; }
+        internal Viewport(int width, int height) : this() { Width = width; Height = height; }
 
         public int Width { get; private set; }
         public int Height { get; private set; }
@@ -64,7 +64,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         protected Effect(Effect cloneSource)
         {
-            Parameters = new EffectParameterCollection(cloneSource.Parameters.Select(parameter => parameter.Copy()));
+            Parameters = new EffectParameterCollection(cloneSource.Parameters.Items.Select(parameter => parameter.Copy()));
         }
 
         public EffectParameterCollection Parameters { get; private set; }
@@ -77,16 +77,18 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Dispose() { }
     }
 
-    public class EffectParameterCollection : List<EffectParameter>
+    public class EffectParameterCollection
     {
-        internal EffectParameterCollection(IEnumerable<EffectParameter> parameters) : base(parameters) { }
+        internal readonly List<EffectParameter> Items;
+
+        internal EffectParameterCollection(IEnumerable<EffectParameter> parameters) { Items = parameters.ToList(); }
 
         /// <summary>
         /// The parameter with this name, or null when the effect declares none.
         /// </summary>
         public EffectParameter this[string name]
         {
-            get { return Find(parameter => parameter.Name == name); }
+            get { return Items.Find(parameter => parameter.Name == name); }
         }
 
         /// <summary>
@@ -94,7 +96,7 @@ namespace Microsoft.Xna.Framework.Graphics
         /// </summary>
         public EffectParameter GetParameterBySemantic(string semantic)
         {
-            return Find(parameter => parameter.Semantic == semantic);
+            return Items.Find(parameter => parameter.Semantic == semantic);
         }
     }
 
@@ -142,6 +144,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class RenderTarget2D : Texture2D
     {
+        internal RenderTarget2D() { }
     }
 
     /// <summary>
