@@ -112,7 +112,7 @@ namespace WaterRenderHelperLib
         //Destructor
         ~BaseWater()
         {
-            Dispose();
+            Dispose(false);
         }
 
         public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
@@ -255,9 +255,16 @@ namespace WaterRenderHelperLib
         //IDisposable implementation
         public void Dispose()
         {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
             // Only the effect is released here; the render targets were handed to the scene's
-            // resource manager in the constructor.
-            if(_waterEffect != null)
+            // resource manager in the constructor. The finalizer releases nothing, since the
+            // effect is shared with that manager too.
+            if(disposing && _waterEffect != null)
                 _waterEffect.Dispose();
         }
     }

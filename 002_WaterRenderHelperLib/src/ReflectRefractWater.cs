@@ -417,7 +417,7 @@ namespace WaterRenderHelperLib
         private void InitPlaneVisualiser()
         {
             _triangleHelper = new TriangleRenderHelper();
-            _basicEffect = new SunBurnBasicEffect(GraphicsDeviceMgr.GraphicsDevice);
+            _basicEffect = _basicEffect ?? new SunBurnBasicEffect(GraphicsDeviceMgr.GraphicsDevice);
             _basicEffect.Alpha = 0.5f;
             _basicEffect.DiffuseColor = Color.Aqua.ToVector3();
             _basicEffect.VertexColorEnabled = true;

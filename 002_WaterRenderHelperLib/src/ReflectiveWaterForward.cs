@@ -527,7 +527,7 @@ namespace WaterRenderHelperLib
         /// </summary>
         private void InitPlaneVisualiser()
         {
-            _basicEffect = new SunBurnBasicEffect(GraphicsDeviceMgr.GraphicsDevice);
+            _basicEffect = _basicEffect ?? new SunBurnBasicEffect(GraphicsDeviceMgr.GraphicsDevice);
             _basicEffect.Alpha = 0.5f;
             _basicEffect.DiffuseColor = Color.Aqua.ToVector3();
             _basicEffect.VertexColorEnabled = true;

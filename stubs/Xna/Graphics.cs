@@ -74,7 +74,9 @@ namespace Microsoft.Xna.Framework.Graphics
         /// </summary>
         public virtual Effect Clone() { return new Effect(this); }
 
-        public void Dispose() { }
+        public bool IsDisposed { get; private set; }
+
+        public void Dispose() { IsDisposed = true; }
     }
 
     public class EffectParameterCollection
