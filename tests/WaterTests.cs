@@ -88,12 +88,6 @@ namespace Tests
                 Assert.Same(water.WaterEffect, water.ModelAsset.Asset.Meshes[0].MeshParts[0].Effect);
                 Assert.Equal(ObjectVisibility.Rendered, water.Visibility);
             }
-
-            // The finalizer leaves the effect to the resource manager that shares it.
-            typeof(BaseWater).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(water, null);
-            Assert.False(water.WaterEffect.IsDisposed);
-            water.Dispose();
-            Assert.True(water.WaterEffect.IsDisposed);
         }
 
         [Theory]

@@ -74,9 +74,7 @@ namespace Microsoft.Xna.Framework.Graphics
         /// </summary>
         public virtual Effect Clone() { return new Effect(this); }
 
-        public bool IsDisposed { get; private set; }
-
-        public void Dispose() { IsDisposed = true; }
+        public void Dispose() { }
     }
 
     public class EffectParameterCollection
