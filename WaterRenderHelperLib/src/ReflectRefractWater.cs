@@ -266,16 +266,16 @@ namespace WaterRenderHelperLib
             Vector2 waveHeights = new Vector2(WaveHeight0, WaveHeight1);
             Vector2 waveSpeeds = new Vector2(WaveSpeed0, WaveSpeed1);
             Vector2 waveLengths = new Vector2(WaveLength0, WaveLength1);
-            Vector2 timeFactor;
-            timeFactor.X = Vector2.Dot(normWaveDir0, position);
-            timeFactor.Y = Vector2.Dot(normWaveDir1, position);
+            Vector2 waveTexCoord;
+            waveTexCoord.X = Vector2.Dot(normWaveDir0, position);
+            waveTexCoord.Y = Vector2.Dot(normWaveDir1, position);
 
             // Sums two sine waves that travel along the normalized directions. Distance along the
             // direction is divided by the wave length, and time in tenths of a second is scaled by
             // the speed. The result is divided by 100, so WaveHeight0 = 0.7 gives an amplitude of
             // 0.007. A wave length of zero divides by zero and yields infinity or NaN.
-            double waveHeight0 = waveHeights.X * Math.Sin(timeFactor.X / (waveLengths.X) + ((_gameTime.TotalGameTime.TotalMilliseconds / 100.0) * waveSpeeds.X)) / 100.0; ;
-            double waveHeight1 = waveHeights.Y * Math.Sin(timeFactor.Y / (waveLengths.Y) + ((_gameTime.TotalGameTime.TotalMilliseconds / 100.0) * waveSpeeds.Y)) / 100.0; ;
+            double waveHeight0 = waveHeights.X * Math.Sin(waveTexCoord.X / (waveLengths.X) + ((_gameTime.TotalGameTime.TotalMilliseconds / 100.0) * waveSpeeds.X)) / 100.0;
+            double waveHeight1 = waveHeights.Y * Math.Sin(waveTexCoord.Y / (waveLengths.Y) + ((_gameTime.TotalGameTime.TotalMilliseconds / 100.0) * waveSpeeds.Y)) / 100.0;
             return (float)(waveHeight0 + waveHeight1);
         }
 
