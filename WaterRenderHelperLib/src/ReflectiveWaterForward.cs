@@ -469,8 +469,8 @@ namespace WaterRenderHelperLib
             _gameTime = gametime;
 
             // RefractionTarget and ReflectionTarget must both be set before the first Update.
-            WaterEffect.Parameters["RefractTexture"].SetValue((Texture)RefractionTarget.GetTexture());
-            WaterEffect.Parameters["ReflectTexture"].SetValue((Texture)ReflectionTarget.GetTexture());
+            WaterEffect.Parameters["RefractTexture"].SetValue(RefractionTarget.GetTexture());
+            WaterEffect.Parameters["ReflectTexture"].SetValue(ReflectionTarget.GetTexture());
             // The frame bound here is the one chosen last Update, so the bump animation lags one
             // frame.
             WaterEffect.Parameters["BumpTexture"].SetValue(_bumpTextures[_bumpTexFrame]);
