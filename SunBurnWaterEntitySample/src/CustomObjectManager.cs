@@ -26,7 +26,7 @@ namespace SunBurnWaterEntitySample
 		public List<BaseWater> WaterBasedEntities { get { return _waterEntities; } }
 
 		public CustomObjectManager(IManagerServiceProvider provider) : base(provider) { CommonConstructor(); }
-		public CustomObjectManager(IManagerServiceProvider graphicsdevicemanager, BoundingBox worldboundingbox, int worldtreemaxdepth) : base (graphicsdevicemanager, worldboundingbox, worldtreemaxdepth) { CommonConstructor(); }
+		public CustomObjectManager(IManagerServiceProvider provider, BoundingBox worldboundingbox, int worldtreemaxdepth) : base (provider, worldboundingbox, worldtreemaxdepth) { CommonConstructor(); }
 
 		private void CommonConstructor()
 		{
